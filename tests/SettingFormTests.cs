@@ -43,6 +43,7 @@ namespace ChTime.Tests
                     boxes.Add(box);
                     box.Close();
                 }
+                // Mono fires no tick while a tick runs, so act is posted, not run here, lest a box it opens stay open.
                 if (++ticks == 1) form.BeginInvoke(act, form);
                 else if (ticks == 50) form.Close();
             };
