@@ -35,7 +35,7 @@ namespace ChTime
             aplTitle = (attribute as AssemblyTitleAttribute).Title;
 
             exeFile = Path.GetFileName(Application.ExecutablePath);
-            jsFile = Directory.GetCurrentDirectory() + @"\sendtoAdd.js";
+            jsFile = Application.StartupPath + @"\sendtoAdd.js";
             lnkFile = Environment.GetFolderPath(Environment.SpecialFolder.SendTo) + @"\" + aplTitle + ".lnk";
             
             sendToExist();
@@ -57,8 +57,8 @@ namespace ChTime
                     // so a quote in it would break the script.
                     sw.WriteLine("ln = ws.SpecialFolders('SendTo') + '\\\\' + '" + aplTitle + ".lnk';");
                     sw.WriteLine("sc = ws.CreateShortcut(ln);");
-                    // The target uses the script host's current directory, which matches the exe's
-                    // folder only when the process's current directory is the exe folder.
+                    // The target uses the script host's current directory; the host is started below
+                    // in the exe's folder.
                     sw.WriteLine("sc.TargetPath = ws.CurrentDirectory + '\\\\" + exeFile + "';");
                     sw.WriteLine("sc.Save();");
                 }
@@ -67,16 +67,19 @@ namespace ChTime
                     String command = "cscript";
                     String commandArg = "//e:jscript \"" + jsFile + "\"";
 
-                    Process pp = System.Diagnostics.Process.Start(
+                    using (Process pp = System.Diagnostics.Process.Start(
                              new ProcessStartInfo
                              {
                                  FileName = command,
                                  Arguments = commandArg,
+                                 WorkingDirectory = Application.StartupPath,
                                  WindowStyle = ProcessWindowStyle.Hidden
-                             });
-                    // This waits at most 10 seconds. If cscript is still running, the script is
-                    // deleted anyway and the shortcut check below may not find the file yet.
-                    pp.WaitForExit(10000);
+                             }))
+                    {
+                        // This waits at most 10 seconds. If cscript is still running, the script is
+                        // deleted anyway and the shortcut check below may not find the file yet.
+                        pp.WaitForExit(10000);
+                    }
                     File.Delete(jsFile);
                 }
 

@@ -80,12 +80,13 @@ namespace ChTime.Tests
             Assert.True(okAfterToggle);
         }
 
+        // The current directory is not the exe's folder, as when the tool is started from another one.
         [Fact]
-        public void RegisterWritesShortcutThroughScriptHost()
+        public void RegisterWritesShortcutToExeThroughScriptHost()
         {
             Assert.Equal(1, Run(ToggleAndPress("buttonOk")));
-            Assert.Equal(dir + @"\" + Path.GetFileName(Application.ExecutablePath), File.ReadAllText(Lnk));
-            Assert.False(File.Exists(dir + @"\sendtoAdd.js"));
+            Assert.Equal(Application.StartupPath + @"\" + Path.GetFileName(Application.ExecutablePath), File.ReadAllText(Lnk));
+            Assert.False(File.Exists(Application.StartupPath + @"\sendtoAdd.js"));
         }
 
         [Fact]
