@@ -67,7 +67,7 @@ namespace ChTime
                     String command = "cscript";
                     String commandArg = "//e:jscript \"" + jsFile + "\"";
 
-                    using (Process pp = System.Diagnostics.Process.Start(
+                    using (Process process = Process.Start(
                              new ProcessStartInfo
                              {
                                  FileName = command,
@@ -78,7 +78,7 @@ namespace ChTime
                     {
                         // This waits at most 10 seconds. If cscript is still running, the script is
                         // deleted anyway and the shortcut check below may not find the file yet.
-                        pp.WaitForExit(10000);
+                        process.WaitForExit(10000);
                     }
                     File.Delete(jsFile);
                 }
